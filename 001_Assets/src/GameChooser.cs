@@ -2,12 +2,10 @@ using UnityEngine;
 using Assets;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Analytics;
 using UnityEngine.UI;
 using System;
 using JetBrains.Annotations;
 using System.Collections;
-using UnityEngine.UIElements;
 using Assets.Core;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Assets;
-using Assets.NineBall;
 using UnityEngine;
 
 /// <summary>

@@ -29,7 +29,7 @@ namespace Assets.Core
 
         private ConfigManager()
         {
-            configurationPath = @"c:\Example Arcade\Games\SkeeBall\config.json";
+            configurationPath = System.Environment.GetEnvironmentVariable("SKEEBALL_CONFIG") ?? @"c:\Example Arcade\Games\SkeeBall\config.json";
 
             LoadConfig();
         }
@@ -40,7 +40,7 @@ namespace Assets.Core
         public static ConfigData Settings => Instance.configData;
         public void SaveConfig()
         {
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(Instance.configData, Newtonsoft.Json.Formatting.Indented);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(configData, Newtonsoft.Json.Formatting.Indented);
 
             string directory = Path.GetDirectoryName(configurationPath);
             if (!Directory.Exists(directory))
