@@ -66,6 +66,7 @@ public class ClassicGame : SkeeBallGame, IGame
             {
                 // Game Ended, return to game chooser
                 EndGame();
+                GameEnded?.Invoke(this, new GameEndedEventArgs());
             }
             else
             {

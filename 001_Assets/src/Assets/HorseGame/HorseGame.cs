@@ -75,6 +75,7 @@ namespace Assets.HorseGame
                 if (isGameOver)
                 {
                     // Return to menu when button pressed at game over
+                    EndGame();
                     GameEnded?.Invoke(this, new GameEndedEventArgs());
                 }
                 else

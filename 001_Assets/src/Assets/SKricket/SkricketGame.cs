@@ -102,6 +102,7 @@ namespace Assets.SKricket
                 if (isGameOver)
                 {
                     // Return to menu when button pressed at game over
+                    EndGame();
                     GameEnded?.Invoke(this, new GameEndedEventArgs());
                 }
                 else
