@@ -349,7 +349,7 @@ namespace Example
         /// <summary>
         /// Sets a serialized field or property, as the scene loader does.
         /// </summary>
-        private static void Set(object target, string member, object value)
+        public static void Set(object target, string member, object value)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
