@@ -259,12 +259,24 @@ namespace Example
         {
             Set(game, "ballSensorEventChannel", balls);
             Set(game, "buttonSensorEventChannel", buttons);
-            return game;
+            return Clips(game);
+        }
+
+        /// <summary>
+        /// A blank placeholder clip, named after its field, in each of the owner's clip fields.
+        /// </summary>
+        private static T Clips<T>(T owner)
+        {
+            foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(AudioClip)))
+            {
+                field.SetValue(owner, new AudioClip { name = field.Name });
+            }
+            return owner;
         }
 
         private GameOver BuildGameOver(GameObject parent)
         {
-            var gameOver = Make("Game Over", parent, typeof(AudioSource)).AddComponent<GameOver>();
+            var gameOver = Clips(Make("Game Over", parent, typeof(AudioSource)).AddComponent<GameOver>());
             Set(gameOver, "gameOverSprite", SpriteObject("Game Over sprite", gameOver.gameObject, Color.white));
             Set(gameOver, "gameOverEaseCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             return gameOver;

@@ -36,6 +36,7 @@ namespace Example
             Application.quitting += () => Quit = true;
             tickets.OnEventRaised += evt => output.WriteLine($"Ticket dispenser: {evt.Value} ticket(s)");
             releaseBalls.OnEventRaised += evt => output.WriteLine(evt.Hold ? "Ball gate: hold" : $"Ball gate: release {evt.Value} balls");
+            AudioSource.played = clip => output.WriteLine($"Sound: {clip.name}");
 
             entries = MakeEntries();
             SceneManager.Register(MenuScene, BuildMenu);

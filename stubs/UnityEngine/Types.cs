@@ -194,11 +194,13 @@ namespace UnityEngine
 
     public class AudioClip : Object { }
 
-    /// <summary>Plays nothing.</summary>
+    /// <summary>Plays nothing; the stand-in-only listener hears which clip would play.</summary>
     public class AudioSource : Behaviour
     {
+        public static Action<AudioClip> played;
+
         public void Play() { }
-        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip) => played?.Invoke(clip);
         public void Stop() { }
     }
 
