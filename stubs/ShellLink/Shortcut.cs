@@ -36,7 +36,7 @@ namespace ShellLink
             writer.Write(0);                         // FileSize
             writer.Write(0);                         // IconIndex
             writer.Write(ShowNormal);
-            writer.Write(new byte[10]);              // HotKey, Reserved1, Reserved2, Reserved3
+            writer.Write(new byte[12]);              // HotKey, Reserved1, Reserved2, Reserved3
 
             // LinkInfo: header, VolumeID, LocalBasePath and an empty CommonPathSuffix.
             byte[] volumeId = new byte[17];
