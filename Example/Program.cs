@@ -19,6 +19,10 @@ namespace Example
                 Console.WriteLine($"> {line}");
                 Console.Write(cabinet.Input(line));
             }
+
+            // As a player build's quit does, this ends the process with any thread still
+            // running, such as the serial port's reader.
+            Environment.Exit(0);
         }
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
 
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
-        public string error { get; private set; }
 
         public AsyncOperation SendWebRequest()
         {
@@ -44,13 +43,11 @@ namespace UnityEngine.Networking
                     }
                     else
                     {
-                        error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
                         result = Result.ProtocolError;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    error = e.Message;
                     result = Result.ConnectionError;
                 }
                 operation.Complete();
