@@ -41,10 +41,10 @@ namespace UnityEngine.SceneManagement
         /// <summary>As in Unity, the last loaded scene can't be unloaded: that logs an error and returns null.</summary>
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
-            Scene scene = loaded.FirstOrDefault(s => s.name == sceneName);
+            Scene scene = GetSceneByName(sceneName);
             if (scene == null || loaded.Count <= 1)
             {
-                Debug.LogError($"Unloading the last loaded scene {sceneName} is not supported");
+                Debug.LogError(scene == null ? $"Scene {sceneName} is not loaded" : $"Unloading the last loaded scene {sceneName} is not supported");
                 return null;
             }
             return Queue(() => Unload(scene));
