@@ -293,6 +293,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static int frameCount;
+
         /// <summary>One frame: pending scene loads, Start, Update, then the coroutines.</summary>
         public static void RunFrame(float deltaTime)
         {

@@ -138,8 +138,6 @@ namespace UnityEngine
     {
         private readonly float timeStart, valueStart, timeEnd, valueEnd;
 
-        public AnimationCurve() { }
-
         private AnimationCurve(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             this.timeStart = timeStart; this.valueStart = valueStart; this.timeEnd = timeEnd; this.valueEnd = valueEnd;
