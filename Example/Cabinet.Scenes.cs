@@ -226,7 +226,7 @@ namespace Example
             for (int i = 1; i <= 4; i++)
             {
                 var playerObject = Make($"Player {i}", root);
-                var digits = Enumerable.Range(0, 3).Select(d => Digit($"P{i} score {d}", playerObject)).ToArray();
+                var digits = Enumerable.Range(0, 4).Select(d => Digit($"P{i} score {d}", playerObject)).ToArray();
                 var rings = new[] { 10, 20, 30, 40, 50, 100 }.Select(ring =>
                 {
                     var status = Make($"P{i} ring {ring}", playerObject).AddComponent<SkricketRingStatus>();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Core;
+using Assets.Core.Assets.Core.Scripts.Utilities;
 using Example;
 using Xunit;
 
@@ -31,6 +32,7 @@ namespace Tests
 
             screen = cabinet.Play("button 3", "wait 0.5");
             Assert.Contains("Carousel: [Classic]", screen);
+            Assert.Null(SceneTransitionManager.Instance.currentSceneName);
             Assert.Contains("Player 1 (turn)", cabinet.Play("coin", "button 2", "wait 0.5", "button 3", "button 3", "wait 1"));
         }
 
@@ -50,6 +52,14 @@ namespace Tests
 
             Assert.Contains("Score: 460\n", cabinet.Play("ball 7", "ball 5"));
             Assert.Equal(3, Tickets(output).Length - 1);
+        }
+
+        [Fact]
+        public void ClassicWithNoAudioSourcePlaysToGameOver()
+        {
+            var cabinet = Support.StartGame(Classic, 0);
+            Cabinet.Set(UnityEngine.Object.FindFirstObjectByType<ClassicGame>(), "AudioSource", null);
+            Assert.Contains("GAME OVER", cabinet.Play(Enumerable.Repeat("ball 1", 9).ToArray()));
         }
 
         [Fact]
@@ -173,8 +183,8 @@ namespace Tests
                     screen = cabinet.Play("ball 1", "ball 1", "ball 1");
                 }
             }
-            Assert.Contains("Player 1: score 000, rings 10:closed 20:closed 30:closed 40:closed 50:closed 100:closed", screen);
-            Assert.Contains("Player 2 (turn): score 000, rings 10:closed 20:O", screen);
+            Assert.Contains("Player 1: score 0000, rings 10:closed 20:closed 30:closed 40:closed 50:closed 100:closed", screen);
+            Assert.Contains("Player 2 (turn): score 0000, rings 10:closed 20:O", screen);
             Assert.Contains("GAME OVER", screen);
             Assert.Contains("Sound: GameWinClip", output.ToString());
             Assert.Contains("Carousel: Classic | Nine Ball | HORSE | [Skricket]", cabinet.Play("button 3", "wait 0.5"));
@@ -184,14 +194,20 @@ namespace Tests
         public void SkricketScoresPastTheThirdHitOnlyWhileAnOpponentHasTheRingOpen()
         {
             var cabinet = Support.StartGame(Skricket, 0);
-            Assert.Contains("Player 1 (turn): score 000, rings 10:/ 20:O", cabinet.Play("ball 1"));
-            Assert.Contains("Player 1 (turn): score 000, rings 10:X", cabinet.Play("ball 1"));
-            Assert.Contains("Player 1: score 000, rings 10:closed", cabinet.Play("ball 1"));
+            Assert.Contains("Player 1 (turn): score 0000, rings 10:/ 20:O", cabinet.Play("ball 1"));
+            Assert.Contains("Player 1 (turn): score 0000, rings 10:X", cabinet.Play("ball 1"));
+            Assert.Contains("Player 1: score 0000, rings 10:closed", cabinet.Play("ball 1"));
             cabinet.Play("ball 2", "ball 2", "ball 2");
-            Assert.Contains("Player 1: score 010", cabinet.Play("ball 1", "ball 4", "ball 4"));
+            Assert.Contains("Player 1: score 0010", cabinet.Play("ball 1", "ball 4", "ball 4"));
 
             cabinet.Play("ball 1", "ball 1", "ball 1");
-            Assert.Contains("Player 1: score 010", cabinet.Play("ball 1", "ball 5", "ball 5"));
+            Assert.Contains("Player 1: score 0010", cabinet.Play("ball 1", "ball 5", "ball 5"));
+
+            for (int turn = 0; turn < 5; turn++)
+            {
+                cabinet.Play("ball 2", "ball 2", "ball 2", "ball 6", "ball 6", "ball 6");
+            }
+            Assert.Contains("Player 1: score 1210", cabinet.Screen());
         }
 
         [Fact]
@@ -208,8 +224,8 @@ namespace Tests
                     screen = cabinet.Play(hole, hole, hole);
                 }
             }
-            Assert.Contains("Player 1: score 000, rings 10:closed 20:closed 30:closed 40:closed 50:closed 100:closed", screen);
-            Assert.Contains("Player 2 (turn): score 300", screen);
+            Assert.Contains("Player 1: score 0000, rings 10:closed 20:closed 30:closed 40:closed 50:closed 100:closed", screen);
+            Assert.Contains("Player 2 (turn): score 0300", screen);
             Assert.DoesNotContain("GAME OVER", screen);
         }
 

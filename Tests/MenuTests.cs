@@ -114,9 +114,12 @@ namespace Tests
         public void PanelsStartTheGameInPlaceAndShowTheCarouselWhenItEnds()
         {
             ConfigManager.Settings.FreePlay = true;
-            var cabinet = new Cabinet(TextWriter.Null, panels: true);
+            var output = new StringWriter();
+            var cabinet = new Cabinet(output, panels: true);
+            cabinet.Play("button 3", "button 1", "ball 5");
             string screen = cabinet.Play("button 3", "button 3", "wait 0.1");
             ConfigManager.Settings.FreePlay = false;
+            Assert.DoesNotContain("Ticket dispenser", output.ToString());
             Assert.Equal("Scenes/Panels", SceneManager.GetActiveScene().name);
             Assert.Contains("Balls left: 9", screen);
             Assert.DoesNotContain("Player 1", screen);

@@ -151,9 +151,7 @@ public class ClassicGame : SkeeBallGame, IGame
             _currentBallCount--;
             ballsRemaining.SetDisplayValue(_currentBallCount);
 
-            // Stop runs before the null check on the next line, so a missing AudioSource fails
-            // here first.
-            AudioSource.Stop();
+            if (AudioSource != null) AudioSource.Stop();
             if (AudioSource != null && BallPlayedClip != null) AudioSource.PlayOneShot(BallPlayedClip);
 
             // The game ends on the ball that brings the count to zero, which happens on the ninth

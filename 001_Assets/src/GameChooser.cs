@@ -175,7 +175,7 @@ public class GameChooser : MonoBehaviour
 
         rtd.gameObject.SetActive(false);
 
-        selectedGame.enabled = true;
+        selectedGame.enabled = false;
 
         Carousel.gameObject.SetActive(true);
         Carousel.enabled = true;

@@ -48,7 +48,10 @@ public class GameOver : MonoBehaviour
             StopCoroutine(this._gameOverRoutine);
         }
 
-        this.gameOverSprite.enabled = true;
+        if (this.gameOverSprite != null)
+        {
+            this.gameOverSprite.enabled = true;
+        }
 
         this._gameOverRoutine = StartCoroutine(LerpToGameOver(background));
     }
@@ -71,7 +74,7 @@ public class GameOver : MonoBehaviour
     IEnumerator LerpToGameOver(SpriteRenderer spriteBackground)
     {
         var elapsedTime = 0f;
-        var gameSpriteRect = this.gameOverSprite.GetComponent<Transform>();
+        var gameSpriteRect = this.gameOverSprite != null ? this.gameOverSprite.GetComponent<Transform>() : null;
 
         if (this.gameOverDuration > 0)
         {
@@ -84,7 +87,10 @@ public class GameOver : MonoBehaviour
                     new Color(backgroundOpacity, backgroundOpacity, backgroundOpacity);
 
                 var lerpSpriteSize = Mathf.Lerp(this._initialGameEndScale.x, this.gameOverSpriteScale, easePercentage);
-                gameSpriteRect.localScale = new Vector2(lerpSpriteSize, lerpSpriteSize);
+                if (gameSpriteRect != null)
+                {
+                    gameSpriteRect.localScale = new Vector2(lerpSpriteSize, lerpSpriteSize);
+                }
 
                 elapsedTime += Time.deltaTime;
                 yield return null;

@@ -64,6 +64,7 @@ public class HardwareService : IObservable<HardWareMessage>
             {
                 readThread.Abort();
                 serialPort.Value.Close();
+                IsConnected = false;
             }
         }
         catch
@@ -103,7 +104,10 @@ public class HardwareService : IObservable<HardWareMessage>
         // remain.
         var disposable = GenericDisposable.Create(() =>
         {
-            _observers.Remove(observer);
+            lock (_observers)
+            {
+                _observers.Remove(observer);
+            }
 
             if (_observers.Count <= 0)
             {
@@ -112,7 +116,10 @@ public class HardwareService : IObservable<HardWareMessage>
         });
 
         // Added before Start so the new observer also receives OnError if opening fails.
-        _observers.Add(observer);
+        lock (_observers)
+        {
+            _observers.Add(observer);
+        }
          
         try
         {
@@ -120,9 +127,15 @@ public class HardwareService : IObservable<HardWareMessage>
         }
         catch(Exception ex)
         {
-            foreach (var o in _observers)
+            lock (_observers)
             {
-                Task.Run(() => o.OnError(ex));
+                foreach (var o in _observers)
+                {
+                    Task.Run(() => o.OnError(ex));
+                }
+
+                // No disposable is returned, so the new observer leaves the set here.
+                _observers.Remove(observer);
             }
             
             throw ex;
@@ -150,10 +163,13 @@ public class HardwareService : IObservable<HardWareMessage>
             {
                 var letter = serialPort.Value.ReadLine();
 
-                foreach (var observer in _observers)
+                lock (_observers)
                 {
-                    HardWareMessage hardWareMessage = new HardWareMessage(letter);
-                    Task.Run(() => observer.OnNext(hardWareMessage));
+                    foreach (var observer in _observers)
+                    {
+                        HardWareMessage hardWareMessage = new HardWareMessage(letter);
+                        Task.Run(() => observer.OnNext(hardWareMessage));
+                    }
                 }
 
             }

@@ -57,6 +57,7 @@ public class UpdateManager
                 if (request.result == UnityWebRequest.Result.Success)
                 {
                     ZipFile.ExtractToDirectory(tempPriorityZip, extractPath, true);
+                    File.Delete(tempPriorityZip);
                     return extractPath;
                 }
                                 

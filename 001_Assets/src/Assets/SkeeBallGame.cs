@@ -97,8 +97,9 @@ namespace Assets
             {
                 Debug.Log($"[SkeeBallGame] Unloading scene: {sceneName}");
 
-                // Use a coroutine to unload the scene
-                StartCoroutine(FadeAndUnloadScene(sceneName));
+                // Use a coroutine on the transition manager to unload the scene, as the unload
+                // destroys this object and would stop a coroutine of its own
+                SceneTransitionManager.Instance.StartCoroutine(FadeAndUnloadScene(sceneName));
             }
             else
             {

@@ -229,17 +229,22 @@ namespace Assets.SKricket
             if (scoreDigits.Length == 0)
                 return;
 
+            // A fourth digit, when there is one, comes first and shows the thousands.
+            int first = scoreDigits.Length > 3 ? 1 : 0;
+            if (first == 1 && scoreDigits[0] != null)
+                scoreDigits[0].SetDisplayValue(((clampedScore / 1000) % 10));
+
             // Update each digit
-            if (scoreDigits[0] != null)
-                scoreDigits[0].SetDisplayValue(((clampedScore / 100) % 10));
+            if (scoreDigits[first] != null)
+                scoreDigits[first].SetDisplayValue(((clampedScore / 100) % 10));
 
-            if (scoreDigits.Length > 1)
-                if (scoreDigits[1] != null)
-                    scoreDigits[1].SetDisplayValue(((clampedScore / 10) % 10));
+            if (scoreDigits.Length > first + 1)
+                if (scoreDigits[first + 1] != null)
+                    scoreDigits[first + 1].SetDisplayValue(((clampedScore / 10) % 10));
 
-            if (scoreDigits.Length > 2)
-                if (scoreDigits[2] != null)
-                    scoreDigits[2].SetDisplayValue((clampedScore % 10));
+            if (scoreDigits.Length > first + 2)
+                if (scoreDigits[first + 2] != null)
+                    scoreDigits[first + 2].SetDisplayValue((clampedScore % 10));
         }
 
         /// <summary>
