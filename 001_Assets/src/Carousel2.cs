@@ -149,9 +149,9 @@ public class Carousel2 : MonoBehaviour, IEndDragHandler
             {
                 float currentValue = easeCurve.Evaluate(elapsedTime / duration);
 
-                float yPos = Mathf.Lerp(initialPos, targetHorizontalPosition, currentValue);
+                float xPos = Mathf.Lerp(initialPos, targetHorizontalPosition, currentValue);
                 
-                contentBoxHorizontal.anchoredPosition = new Vector2(yPos, contentBoxHorizontal.anchoredPosition.y);
+                contentBoxHorizontal.anchoredPosition = new Vector2(xPos, contentBoxHorizontal.anchoredPosition.y);
                 elapsedTime += Time.deltaTime;
                 yield return null;
             }

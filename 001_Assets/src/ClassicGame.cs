@@ -14,7 +14,7 @@ public class ClassicGame : SkeeBallGame, IGame
     public ClassicGamePlayer player;
     public SevenSegmentNumber ballsRemaining;
     public GameOver GameOverAnimation;
-    private BallManager balllManager;
+    private BallManager ballManager;
 
     public AudioClip BallPlayedClip;
     public AudioClip StartGameClip;
@@ -46,14 +46,14 @@ public class ClassicGame : SkeeBallGame, IGame
             // If the ball manager cannot be created, the exception is swallowed and the field
             // stays null. Every later use goes through ?., so the game runs without ball hold and
             // release.
-            balllManager = new BallManager();
+            ballManager = new BallManager();
         }
         catch { }
     }
 
     public void OnDestroy()
     {
-        balllManager?.Dispose();
+        ballManager?.Dispose();
     }
 
     protected override void OnButtonPressed(object sender, ButtonPressedEventArgs e)
@@ -121,7 +121,7 @@ public class ClassicGame : SkeeBallGame, IGame
 
         if (GameOverAnimation != null) GameOverAnimation.Restart(GetComponent<SpriteRenderer>());
 
-        balllManager?.ReleaseBalls();
+        ballManager?.ReleaseBalls();
     }
 
     public override void PlayGame(int playerCount)
@@ -181,7 +181,7 @@ public class ClassicGame : SkeeBallGame, IGame
 
         // Holding balls after the ninth keeps further rolls from reaching the machine until
         // RestartGame releases them.
-        balllManager?.HoldBalls();
+        ballManager?.HoldBalls();
 
         if (GameOverAnimation != null) GameOverAnimation.FinishGameRoutine(GetComponent<SpriteRenderer>());
     }

@@ -161,13 +161,13 @@ public class HardwareService : IObservable<HardWareMessage>
         {
             try
             {
-                var letter = serialPort.Value.ReadLine();
+                var line = serialPort.Value.ReadLine();
 
                 lock (_observers)
                 {
                     foreach (var observer in _observers)
                     {
-                        HardWareMessage hardWareMessage = new HardWareMessage(letter);
+                        HardWareMessage hardWareMessage = new HardWareMessage(line);
                         Task.Run(() => observer.OnNext(hardWareMessage));
                     }
                 }

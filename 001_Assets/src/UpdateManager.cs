@@ -50,20 +50,20 @@ public class UpdateManager
                 }
 
                 using var request = new UnityWebRequest(updateInformation.DownloadUri, "GET");
-                string tempPriorityZip = Path.GetTempFileName();
-                request.downloadHandler = new DownloadHandlerFile(tempPriorityZip);
+                string tempZipPath = Path.GetTempFileName();
+                request.downloadHandler = new DownloadHandlerFile(tempZipPath);
                 await request.SendWebRequest();
                 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
-                    ZipFile.ExtractToDirectory(tempPriorityZip, extractPath, true);
-                    File.Delete(tempPriorityZip);
+                    ZipFile.ExtractToDirectory(tempZipPath, extractPath, true);
+                    File.Delete(tempZipPath);
                     return extractPath;
                 }
                                 
-                if(File.Exists(tempPriorityZip))
+                if(File.Exists(tempZipPath))
                 {
-                    File.Delete(tempPriorityZip);
+                    File.Delete(tempZipPath);
                 }   
 
                 return string.Empty;
