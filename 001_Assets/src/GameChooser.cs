@@ -183,8 +183,6 @@ public class GameChooser : MonoBehaviour
 
     private void OnGameEnded(object sender, GameEndedEventArgs e)
     {
-        MonoBehaviour game = (MonoBehaviour)sender;
-
         ((IGame)sender).RestartGame();
 
         selectedGame.enabled = false;

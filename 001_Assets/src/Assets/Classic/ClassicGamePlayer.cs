@@ -19,13 +19,13 @@ namespace Assets.Classic
       public void ResetScore()
       {
          this.Score = 0;
-         this.display.SetDisplayValue(new int?(this.Score), false);
+         this.display.SetDisplayValue(this.Score, false);
       }
 
       public void PlayBall(int value)
       {
          this.Score += value;
-         this.display.SetDisplayValue(new int?(this.Score), true);
+         this.display.SetDisplayValue(this.Score, true);
       }
    }
 }
