@@ -96,7 +96,7 @@ public class PlayerSelection : MonoBehaviour
     }
 
     /// <summary>
-    /// TEST CASE: Back button press in Player Selection should trigger Back event
+    /// Back button press in Player Selection should trigger Back event
     /// </summary>
     private void OnGoBack()
     {
@@ -106,7 +106,7 @@ public class PlayerSelection : MonoBehaviour
     }
 
     /// <summary>
-    /// TEST CASE: Fire button press in Player Selection should trigger Play event and SceneTransitionManager.StartFadeLoad()
+    /// Fire button press in Player Selection should trigger Play event and SceneTransitionManager.StartFadeLoad()
     /// </summary>
     private void OnPlay()
     {
@@ -118,7 +118,7 @@ public class PlayerSelection : MonoBehaviour
     }
     
     /// <summary>
-    /// TEST CASE: Select button press in Player Selection should increment player count and credits needed
+    /// Select button press in Player Selection should increment player count and credits needed
     /// </summary>
     private void OnAddPlayer()
     {
