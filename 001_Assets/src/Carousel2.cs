@@ -110,15 +110,15 @@ public class Carousel2 : MonoBehaviour, IEndDragHandler
     /// </summary>
     private float CalculateOffsetOfItemByIndex(int index)
     {
-        float size = 162.5f * -1;
+        float offset = 162.5f * -1;
         for (int i = 0; i < index; i++)
         {
             RectTransform itemRectTransform = _imagesForEntries[i].GetComponent<RectTransform>();
 
-            size += (itemRectTransform.rect.width + horizontalLayoutGroup.spacing) * -1;
+            offset += (itemRectTransform.rect.width + horizontalLayoutGroup.spacing) * -1;
         }
 
-        return size;
+        return offset;
     }
 
     private void CenterItemInScrollView(ScrollRect scrollRect, RectTransform targetItem)
